@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using UnityEngine;
+
+public class ClientConnectionHandler : MonoBehaviour
+{
+    private TcpClient tcp;
+    private UdpClient udp;
+    void Awake()
+    {
+        byte[] readbuffer = new byte[4];
+        tcp = new TcpClient(ConstantData.ClientIpAddress, ConstantData.Port);
+        NetworkStream stream = tcp.GetStream();
+        stream.Read(readbuffer, 0, 4);
+
+        int returnedId = BitConverter.ToInt32(readbuffer, 0);
+
+        udp = new UdpClient(ConstantData.ClientIpAddress, ConstantData.Port);
+
+        byte[] message = BitConverter.GetBytes((short)0).Concat(readbuffer).ToArray();
+        udp.Send(message, message.Length);
+
+        readbuffer = new byte[1024];
+
+        NetworkStream ntstream = tcp.GetStream();
+
+        int bytesRead = ntstream.Read(readbuffer, 0, readbuffer.Length);
+
+        readbuffer = readbuffer.Take(bytesRead).ToArray();
+
+        GameObjectData objData = (GameObjectData)Formatter.ByteArrayToObject(readbuffer);
+
+        ClientUsersHandler.Instance.CreateMainUser(new object[] { objData.Id, objData.Vector3, objData.Quaternion });
+
+        udp.BeginReceive(ClientPacketHandler.Handler.UdpPacketHandler, udp);
+
+        tcp.Client.BeginReceive(ClientPacketHandler.Handler.buffer, 0, ClientPacketHandler.Handler.buffer.Length, SocketFlags.None, ClientPacketHandler.Handler.TcpPacketHandler, tcp);
+    }
+    private void Start()
+    {
+        ClientPacketHandler.Handler.tcpClient = tcp;
+        ClientPacketHandler.Handler.udpClient = udp;
+    }
+}
