@@ -67,6 +67,10 @@ public class NetworkProtocolHandler : MonoBehaviour
     {
         TcpClient client = (TcpClient)async.AsyncState;
         int bytesRead = client.Client.EndReceive(async);
+        if (bytesRead == 0)
+        {
+            return;
+        }
         client.Client.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, TcpPacketHandler, client);
 
         if(bytesRead < 2)
