@@ -20,17 +20,15 @@ public class ClientConnectionHandler : MonoBehaviour
         udp = new UdpClient(ConstantData.ClientIpAddress, ConstantData.Port);
 
         byte[] message = BitConverter.GetBytes((short)0).Concat(readbuffer).ToArray();
-        udp.Send(message, message.Length);
-
-        readbuffer = new byte[1024];
+        do
+        {
+            udp.Send(message, message.Length);
+        }
+        while (!tcp.Client.Poll(1000000, SelectMode.SelectRead));
 
         NetworkStream ntstream = tcp.GetStream();
 
-        int bytesRead = ntstream.Read(readbuffer, 0, readbuffer.Length);
-
-        readbuffer = readbuffer.Take(bytesRead).ToArray();
-
-        GameObjectData objData = (GameObjectData)Formatter.ByteArrayToObject(readbuffer);
+        GameObjectData objData = (GameObjectData)Formatter.StreamToObject(ntstream);
 
         ClientUsersHandler.Instance.CreateMainUser(new object[] { objData.Id, objData.Vector3, objData.Quaternion });
 

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 
@@ -11,6 +13,7 @@ public class ClientPacketHandler : MonoBehaviour
     public static ClientPacketHandler Handler;
 
     public byte[] buffer;
+    private byte[] received = new byte[0];
 
     public TcpClient tcpClient;
     public UdpClient udpClient;
@@ -23,7 +26,7 @@ public class ClientPacketHandler : MonoBehaviour
         }
         else
         {
-            Destroy(Handler);
+            Destroy(this);
         }
         buffer = new byte[1024];
     }
@@ -32,27 +35,39 @@ public class ClientPacketHandler : MonoBehaviour
         TcpClient client = (TcpClient)async.AsyncState;
         int bytesRead = client.Client.EndReceive(async);
         if (bytesRead == 0) return;
-        client.Client.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, TcpPacketHandler, client);
 
-        if (bytesRead < 4) return;
+        byte[] data = received.Concat(buffer.Take(bytesRead)).ToArray();
 
-        byte[] data = buffer.Take(bytesRead).ToArray();
-
-        short protocol = BitConverter.ToInt16(data, 0);
-
-        data = data.Skip(2).ToArray();
-
-        switch (protocol)
+        while (data.Length >= 4)
         {
-            case 0:
-                GameObjectData obj = (GameObjectData)Formatter.ByteArrayToObject(data);
-                InvokeMainThread.Instance.InvokeMethod(ClientUsersHandler.Instance.AddUser, new object[] { obj.Id, obj.Vector3, obj.Quaternion });
+            short protocol = BitConverter.ToInt16(data, 0);
+
+            MemoryStream stream = new MemoryStream(data, 2, data.Length - 2);
+            object message;
+            try
+            {
+                message = Formatter.StreamToObject(stream);
+            }
+            catch (SerializationException) when (stream.Position == stream.Length)
+            {
                 break;
-            case 1:
-                List<GameObjectData> objs = (List<GameObjectData>)Formatter.ByteArrayToObject(data);
-                InvokeMainThread.Instance.InvokeMethod(ClientUsersHandler.Instance.AddUsers, new object[] { objs });
-                break;
+            }
+            data = data.Skip(2 + (int)stream.Position).ToArray();
+
+            switch (protocol)
+            {
+                case 0:
+                    GameObjectData obj = (GameObjectData)message;
+                    InvokeMainThread.Instance.InvokeMethod(ClientUsersHandler.Instance.AddUser, new object[] { obj.Id, obj.Vector3, obj.Quaternion });
+                    break;
+                case 1:
+                    List<GameObjectData> objs = (List<GameObjectData>)message;
+                    InvokeMainThread.Instance.InvokeMethod(ClientUsersHandler.Instance.AddUsers, new object[] { objs });
+                    break;
+            }
         }
+        received = data;
+        client.Client.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, TcpPacketHandler, client);
     }
     public void UdpPacketHandler(IAsyncResult async)
     {

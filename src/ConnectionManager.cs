@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -12,7 +13,7 @@ public class ConnectionManager : MonoBehaviour
     private TcpListener tcp;
     private int id = 0;
 
-    private Dictionary<int, TcpClient> waitingClients;
+    private ConcurrentDictionary<int, TcpClient> waitingClients;
     public Dictionary<int, Client> connectedClients;
 
     NetworkProtocolHandler handler;
@@ -20,7 +21,7 @@ public class ConnectionManager : MonoBehaviour
     void Awake()
     {
         connectedClients = new Dictionary<int, Client>();
-        waitingClients = new Dictionary<int, TcpClient>();
+        waitingClients = new ConcurrentDictionary<int, TcpClient>();
         if (Instance == null)
         {
             Instance = this;
@@ -42,9 +43,10 @@ public class ConnectionManager : MonoBehaviour
         byte[] idData = BitConverter.GetBytes(id);
         NetworkStream stream = client.GetStream();
         stream.Write(idData, 0, idData.Length);
-        waitingClients.Add(id, client);
+        waitingClients.TryAdd(id, client);
         id++;
-        client.Client.BeginReceive(handler.buffer, 0, handler.buffer.Length, SocketFlags.None, handler.TcpPacketHandler, client);
+        byte[] buffer = new byte[handler.buffer.Length];
+        client.Client.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, handler.TcpPacketHandler, (client, buffer));
         tcp.BeginAcceptTcpClient(TcpClientHandler, null);
     }
     public void EstablishClientConnection(object[] objects)
@@ -63,7 +65,7 @@ public class ConnectionManager : MonoBehaviour
                 UdpClient = ep,
                 Player = player
             });
-            waitingClients.Remove(id);
+            waitingClients.TryRemove(id, out _);
 
 
             Debug.Log("Client connected.");
@@ -84,7 +86,7 @@ public class ConnectionManager : MonoBehaviour
 
             SendOtherUsers(id, client);
         }
-        catch
+        catch (KeyNotFoundException)
         {
             Debug.Log($"Client refused connection. TcpClient with id {id} does not exist.");
         }

@@ -54,4 +54,11 @@ public static class Formatter
             return bf.Deserialize(ms);
         }
     }
+
+    public static object StreamToObject(Stream stream)
+    {
+        BinaryFormatter bf = new BinaryFormatter();
+        bf.Binder = new AllowedTypesBinder();
+        return bf.Deserialize(stream);
+    }
 }

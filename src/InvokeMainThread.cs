@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -21,7 +22,7 @@ public class InvokeMainThread : MonoBehaviour
         }
         else
         {
-            Destroy(Instance);
+            Destroy(this);
         }
         methods = new ConcurrentQueue<InvokeObject>();
         StartCoroutine(InvokeInMainMethod());
@@ -40,7 +41,14 @@ public class InvokeMainThread : MonoBehaviour
         {
             if(methods.TryDequeue(out InvokeObject invoke))
             {
-                invoke.Method(invoke.Objects);
+                try
+                {
+                    invoke.Method(invoke.Objects);
+                }
+                catch (Exception e)
+                {
+                    Debug.Log(e);
+                }
             }
             else
             {

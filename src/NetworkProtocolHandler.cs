@@ -22,6 +22,7 @@ public class NetworkProtocolHandler : MonoBehaviour
         else
         {
             Destroy(this);
+            return;
         }
         tcpListener = new TcpListener(IPAddress.Parse(ConstantData.ServerIpAddress), ConstantData.Port);
         tcpListener.Start();
@@ -30,6 +31,11 @@ public class NetworkProtocolHandler : MonoBehaviour
         udpClient.BeginReceive(UdpPacketHandler, null);
 
         buffer = new byte[1024];
+    }
+    void OnDestroy()
+    {
+        tcpListener?.Stop();
+        udpClient?.Close();
     }
     private void UdpPacketHandler(IAsyncResult async)
     {
@@ -65,19 +71,19 @@ public class NetworkProtocolHandler : MonoBehaviour
     }
     public void TcpPacketHandler(IAsyncResult async)
     {
-        TcpClient client = (TcpClient)async.AsyncState;
+        (TcpClient client, byte[] buffer) = ((TcpClient, byte[]))async.AsyncState;
         int bytesRead = client.Client.EndReceive(async);
         if (bytesRead == 0)
         {
             return;
         }
-        client.Client.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, TcpPacketHandler, client);
+        byte[] data = buffer.Take(bytesRead).ToArray();
+        client.Client.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, TcpPacketHandler, (client, buffer));
 
         if(bytesRead < 2)
         {
             return;
         }
-        byte[] data = buffer.Take(bytesRead).ToArray();
 
         short protocol = BitConverter.ToInt16(data, 0);
 
