@@ -45,13 +45,11 @@ public static class Formatter
     {
         if (obj == null)
             return null;
-        BinaryFormatter bf = new BinaryFormatter();
-        bf.Binder = new AllowedTypesBinder();
         using (MemoryStream ms = new MemoryStream())
         {
             ms.Write(obj, 0, obj.Length);
             ms.Seek(0, SeekOrigin.Begin);
-            return bf.Deserialize(ms);
+            return StreamToObject(ms);
         }
     }
 
