@@ -62,7 +62,7 @@ public class ConnectionManager : MonoBehaviour
             connectedClients.Add(id,new Client
             {
                 TcpClient = client,
-                UdpClient = ep,
+                UdpEndPoint = ep,
                 Player = player
             });
             waitingClients.TryRemove(id, out _);
@@ -155,6 +155,6 @@ public class ConnectionManager : MonoBehaviour
 public struct Client
 {
     public TcpClient TcpClient { get; set; }
-    public IPEndPoint UdpClient { get; set; }
+    public IPEndPoint UdpEndPoint { get; set; }
     public GameObject Player { get; set; }
 }

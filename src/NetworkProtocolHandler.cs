@@ -58,7 +58,7 @@ public class NetworkProtocolHandler : MonoBehaviour
                 MovementObj movement = (MovementObj)Formatter.ByteArrayToObject(data);
                 InvokeMainThread.Instance.InvokeMethod(objs =>
                 {
-                    if (ConnectionManager.Instance.connectedClients.TryGetValue(movement.Id, out Client sender) && sender.UdpClient.Equals(ep))
+                    if (ConnectionManager.Instance.connectedClients.TryGetValue(movement.Id, out Client sender) && sender.UdpEndPoint.Equals(ep))
                     {
                         ServerMovementHandler.Instance.AddMovement(movement);
                     }

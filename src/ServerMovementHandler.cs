@@ -40,7 +40,7 @@ public class ServerMovementHandler : MonoBehaviour
                 byte[] message = BitConverter.GetBytes((short)0).Concat(bytes).ToArray();
                 foreach (var o in ConnectionManager.Instance.connectedClients.ToDictionary(x => x.Key, x => x.Value))
                 {
-                    NetworkProtocolHandler.Handler.udpClient.Send(message, message.Length, o.Value.UdpClient);
+                    NetworkProtocolHandler.Handler.udpClient.Send(message, message.Length, o.Value.UdpEndPoint);
                 }
             }
             yield return new WaitForSeconds(1f / ConstantData.Ticks);
