@@ -15,8 +15,6 @@ public class ClientConnectionHandler : MonoBehaviour
         NetworkStream stream = tcp.GetStream();
         stream.Read(readbuffer, 0, 4);
 
-        int returnedId = BitConverter.ToInt32(readbuffer, 0);
-
         udp = new UdpClient(ConstantData.ClientIpAddress, ConstantData.Port);
 
         byte[] message = BitConverter.GetBytes((short)0).Concat(readbuffer).ToArray();
@@ -26,9 +24,7 @@ public class ClientConnectionHandler : MonoBehaviour
         }
         while (!tcp.Client.Poll(1000000, SelectMode.SelectRead));
 
-        NetworkStream ntstream = tcp.GetStream();
-
-        GameObjectData objData = (GameObjectData)Formatter.StreamToObject(ntstream);
+        GameObjectData objData = (GameObjectData)Formatter.StreamToObject(stream);
 
         ClientUsersHandler.Instance.CreateMainUser(new object[] { objData.Id, objData.Vector3, objData.Quaternion });
 
