@@ -95,7 +95,7 @@ public class ConnectionManager : MonoBehaviour
     private void SendOtherUsers(int id, TcpClient client)
     {
         List<GameObjectData> datas = new List<GameObjectData>();
-        foreach(KeyValuePair<int, Client> pair in connectedClients.Where(x => !x.Key.Equals(id)).ToDictionary(x=>x.Key, x=>x.Value))
+        foreach(KeyValuePair<int, Client> pair in connectedClients.Where(x => !x.Key.Equals(id)))
         {
             datas.Add(new GameObjectData
             {

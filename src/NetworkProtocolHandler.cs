@@ -90,7 +90,7 @@ public class NetworkProtocolHandler : MonoBehaviour
         data = data.Skip(2).ToArray();
 
 
-        if (protocol.Equals((short)0))
+        if (protocol == 0)
         {
             Debug.Log(Encoding.ASCII.GetString(data));
         }

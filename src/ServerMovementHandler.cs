@@ -26,8 +26,7 @@ public class ServerMovementHandler : MonoBehaviour
     private IEnumerator MovePlayers(){
         while (true)
         {
-            MovementObj mov = new MovementObj();
-            while(queuedMovement.TryDequeue(out mov))
+            while(queuedMovement.TryDequeue(out MovementObj mov))
             {
                 GameObject player = ConnectionManager.Instance.connectedClients[mov.Id].Player;
                 player.transform.position += (Vector3)mov.Vector3 * ConstantData.movementSpeed * (1f / ConstantData.Ticks);
@@ -38,7 +37,7 @@ public class ServerMovementHandler : MonoBehaviour
                     Vector3 = player.transform.position
                 });
                 byte[] message = BitConverter.GetBytes((short)0).Concat(bytes).ToArray();
-                foreach (var o in ConnectionManager.Instance.connectedClients.ToDictionary(x => x.Key, x => x.Value))
+                foreach (var o in ConnectionManager.Instance.connectedClients)
                 {
                     NetworkProtocolHandler.Handler.udpClient.Send(message, message.Length, o.Value.UdpEndPoint);
                 }
